@@ -46,7 +46,7 @@ namespace AppServer
 
         private void Registrar(string operacion, params object[] recibido)
         {
-            Console.WriteLine("{0} {1} {2}", operacion, usuario, Linea(recibido));
+            Console.WriteLine("{0} {1} {2}", operacion, usuario, Linea(recibido).Replace("\n", "\\n"));
             if (usuario == null && operacion != "ProgramLogin")
                 throw new FaultException("La sesion no ha ingresado: llame primero a ProgramLogin");
         }
