@@ -45,8 +45,9 @@ namespace KNmMappeBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Each call replaces the channel without closing the previous one; Dispose only ever
-            // sees the latest.
+            // The channel being replaced is aborted, as it may be broken.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKNmMappeWCF>(valueA, valueB).Channel;
         }
         private void OnChannelFaulted(object sender, EventArgs e)
