@@ -11,7 +11,7 @@ namespace KNmMappeBD
         /// Must be the first call a COM client makes; it creates the channel that every other
         /// member uses.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         /// <summary>
         /// A return of 1 means the login was refused. After a network failure the return is 0, with
         /// the error in p_txtError.

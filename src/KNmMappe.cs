@@ -19,8 +19,8 @@ namespace KNmMappeBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         public KNmMappe () {
         }
         /// <summary>
@@ -31,7 +31,7 @@ namespace KNmMappeBD
         /// </summary>
         void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // g_data_in is whatever the last ProgramLogin call stored; before any login it is
             // null, and the cast inside ProgramLogin lets that through as a null array.
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -41,14 +41,14 @@ namespace KNmMappeBD
         /// Must be called before any other member, because until then com is null and every call
         /// ends in the generic catch as a COMException carrying NullReferenceException.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             // The channel being replaced is aborted, as it may be broken.
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<IKNmMappeWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmMappeWCF>(host, port).Channel;
         }
         private void OnChannelFaulted(object sender, EventArgs e)
         {
